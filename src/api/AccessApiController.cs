@@ -1,0 +1,99 @@
+using BssCoreV2.Extension;
+using ItServiceV1.ViewModel.General;
+using ItServiceV1.Service.General;
+using System.Web.Mvc;
+using System.ComponentModel.DataAnnotations;
+using System.Net.Http;
+using Newtonsoft.Json;
+using BssCoreV2.Adapter;
+using HrServiceV1.Service.Erp;
+using HrServiceV1.ViewModel.Erp;
+
+namespace ITSM.Controllers.api
+{
+    [RoutePrefix("api/user")]
+    public class AccessApiController : Controller
+    {
+        private AccessService _svc;
+        private EmployeeService _empSvc;
+        private DeptService _deptSvc;
+        public AccessApiController()
+        {
+            _svc = new AccessService();
+            _empSvc = new EmployeeService();
+            _deptSvc = new DeptService();
+        }
+
+        public AccessApiController(AccessService svc, EmployeeService empSvc, DeptService deptSvc)
+        {
+            _svc = svc;
+            _empSvc = empSvc;
+            _deptSvc = deptSvc;
+
+        }
+
+        #region .. "REST Query SQL"
+        [HttpPost, Route("get")]
+        public ActionResult Get(string site, string dept)
+        {
+            var by = Session["site"].ToString();
+            var result = _svc.Get(by, site, dept, "Ams");
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+        #endregion
+
+        #region .. "REST Query HR"
+        [HttpPost, Route("get/emp")]
+        public ActionResult GetByNik(string nik)
+        {
+            var result = _empSvc.GetByNik(nik);
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+        #endregion
+
+        #region .. "REST Query HR"
+        [HttpPost, Route("get/dept")]
+        public ActionResult GetDept()
+        {
+            var result = _deptSvc.Get();
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+        #endregion
+
+        #region ".. REST Query CUD"
+        [HttpPost, Route("insert")]
+        public ActionResult Insert(AccessViewModel model)
+        {
+            model.created_by = Session["nik"].ToString();
+            var result = _svc.Insert(model);
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+
+        [HttpPost, Route("update")]
+        public ActionResult Update(AccessViewModel model)
+        {
+            model.created_by = Session["nik"].ToString();
+            var result = _svc.Update(model);
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+
+        [HttpPost, Route("reset")]
+        public ActionResult ResetPass(AccessViewModel model)
+        {
+            model.created_by = Session["nik"].ToString();
+            var result = _svc.ResetPassword(model);
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+
+        [HttpPost, Route("changepass")]
+        public ActionResult ResetPass(LoginViewModel model)
+        {
+            var result = _svc.ChangePassword(model);
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
+
+        #endregion
+
+       
+    }
+}
