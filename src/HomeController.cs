@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using BssCoreV2.Constant;
-using BssCoreV2.Helper;
 using BssCoreV2.Localization;
 using System.Net.NetworkInformation;
 

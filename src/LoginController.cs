@@ -2,12 +2,9 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using BssCoreV2.Constant;
-using BssCoreV2.Helper;
 using BssCoreV2.Localization;
-using HrServiceV1.Model;
 using System.Data.SqlClient;
 using System.Web.Security;
-using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using System.Net.Http;
 

@@ -1,0 +1,34 @@
+using System;
+using System.Configuration;
+using System.Data;
+using BssCoreV2.Constant;
+using BssCoreV2.Extension;
+using Npgsql;
+
+namespace BssCoreV2.Data
+{
+    /// <summary>Opens the connections named in Web.config (AmsDb for this app, ErpDb for the HR data).</summary>
+    public static class Database
+    {
+        public static IDbConnection Open(string name)
+        {
+            var conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings[name].ConnectionString);
+            conn.Open();
+            return conn;
+        }
+
+        /// <summary>Runs the work on an open connection; an exception becomes a 500 answer in failFormat.</summary>
+        public static ResultModel<T> Run<T>(string name, string failFormat, Func<IDbConnection, ResultModel<T>> work)
+        {
+            try
+            {
+                using (var db = Open(name))
+                    return work(db);
+            }
+            catch (Exception ex)
+            {
+                return ResultModel<T>.Fail(AppRespondCode.STATUS_INTERNAL_ERROR, string.Format(failFormat, ex.Message));
+            }
+        }
+    }
+}

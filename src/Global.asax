@@ -1,0 +1,1 @@
+<%@ Application Inherits="ITSM.MvcApplication" Language="C#" %>
