@@ -9,11 +9,7 @@
 using System;
 using System.Linq;
 using System.Web.Mvc;
-using ITSM.Models.ViewModels;
-using ITService;
 using System.Web.SessionState;
-using ITSM.Models;
-using ITSM.Factory;
 using BssCoreV2.Localization;
 using BssCoreV2.Constant;
 #endregion

@@ -1,14 +1,6 @@
 using BssCoreV2;
 using BssCoreV2.Constant;
-using BssCoreV2.Controllers;
-using BssCoreV2.EFCore.Procedures;
 using BssCoreV2.Localization;
-using BssCoreV2.Response.Base;
-using BssCoreV2.Response.DataNotes;
-using BssCoreV2.Utilities;
-using ItServiceV1.Models.Requests;
-using ITSM.Models;
-using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;

@@ -1,11 +1,8 @@
 using BssCoreV2.Constant;
 using BssCoreV2.Extension;
-using BssCoreV2.Helper;
 using BssCoreV2.Localization;
 using ITSM;
-using ITSM.Models;
 
-using Newtonsoft.Json;
 
 using System;
 using System.Collections.Generic;
@@ -13,9 +10,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.SessionState;
-using Microsoft.Reporting.WebForms;
 using BssCoreV2;
-using Newtonsoft.Json.Linq;
 
 
 

@@ -4,8 +4,6 @@ using ItServiceV1.Service.General;
 using System.Web.Mvc;
 using System.ComponentModel.DataAnnotations;
 using System.Net.Http;
-using Newtonsoft.Json;
-using BssCoreV2.Adapter;
 using HrServiceV1.Service.Erp;
 using HrServiceV1.ViewModel.Erp;
 

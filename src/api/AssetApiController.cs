@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using ITSM.Models;
-using ITSM.Models.eHelpDesk;
-using Models.Util;
 using System.Net.Mail;
 using System.Web.UI;
 using HrServiceV1.ViewModel.Erp;
@@ -17,7 +14,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using BssCoreV2.Extension;
 using ItServiceV1.Service.Ams;
 using HrServiceV1.Service.Erp;
-using Newtonsoft.Json;
 
 namespace ITSM.Controllers.api
 {

@@ -1,7 +1,6 @@
-using RalrarexCoreV2.Constant;
-using RalrarexCoreV2.DataTable;
-using RalrarexCoreV2.Extension;
-using RalrarexCoreV2.Localization;
+using BssCoreV2.Constant;
+using BssCoreV2.Extension;
+using BssCoreV2.Localization;
 using ItServiceV1.Service.Ams;
 using ItServiceV1.ViewModel.Ams;
 using HrServiceV1.Service.Erp;

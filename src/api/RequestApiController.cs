@@ -5,14 +5,13 @@ using System.Web;
 using System.Web.Mvc;
 using System.IO;
 
-using Microsoft.Reporting.WebForms;
-using RalrarexCoreV2.Constant;
-using RalrarexCoreV2.Extension;
+using BssCoreV2.Constant;
+using BssCoreV2.Extension;
 using ItServiceV1.Service.Ams;
 using ItServiceV1.ViewModel.Ams;
 using HrServiceV1.Service.Erp;
 using HrServiceV1.ViewModel.Erp;
-using RalrarexCoreV2.Localization;
+using BssCoreV2.Localization;
 using iText.IO.Image;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf;
@@ -27,7 +26,6 @@ using iText.Layout.Element;
 using iText.Layout.Properties;
 using iText.Layout.Renderer;
 using iText.Kernel.Font;
-using RalrarexCoreV2.Util;
 using System.Net.Mime;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -577,7 +575,7 @@ namespace ITSM.Controllers.api
                 var month = model.req_date.Month.ToString();
                 var year = model.req_date.Year.ToString();
 
-                var fixMonth = RalrarexCoreV2.Constant.AppConstant.MonthCode.DcMonth[month];
+                var fixMonth = BssCoreV2.Constant.AppConstant.MonthCode.DcMonth[month];
                 var fixDate = $"{day}-{fixMonth}-{year}";
 
                 dateFooterCell.Add(new Paragraph($"{fixDate}"));
@@ -935,7 +933,7 @@ namespace ITSM.Controllers.api
             if (model.cc_is_process == true)
             {
                 if (model.budget_status == true)
-                    ccCell.Add(new Paragraph($"Budget Status: On Budget \nPeriode: {model.budget_year_period}-{RalrarexCoreV2.Constant.AppConstant.MonthCode.DcMonth[model.budget_month_period]}"));
+                    ccCell.Add(new Paragraph($"Budget Status: On Budget \nPeriode: {model.budget_year_period}-{BssCoreV2.Constant.AppConstant.MonthCode.DcMonth[model.budget_month_period]}"));
                 else if(model.budget_status == false)
                     ccCell.Add(new Paragraph($"Budget Status: Off Budget \nPeriode: "));
                 else
