@@ -36,3 +36,11 @@ CREATE TABLE ams_asset_merk (
     updated_by varchar(20),
     updated_at timestamp
 );
+
+CREATE TABLE ams_standard (
+    id            serial PRIMARY KEY,
+    standard_site varchar(5),
+    standard_dept varchar(10),
+    type_code     varchar(10),
+    standard_desc text
+);
