@@ -31,6 +31,22 @@ public class Site
         return await Json(answer);
     }
 
+    /// <summary>A multipart form post: fields, then files as (field name, file name, content).</summary>
+    public async Task<JsonElement> Upload(string path, (string, string)[] fields, params (string, string, byte[])[] files)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in fields) form.Add(new StringContent(value ?? ""), name);
+        foreach (var (name, file, content) in files) form.Add(new ByteArrayContent(content), name, file);
+        return await Json(await Http.PostAsync(path, form));
+    }
+
+    /// <summary>Gives nik the role as admin would; a grant that exists already is left as it is.</summary>
+    public static async Task Grant(string nik, string role, string site, string dept)
+    {
+        var admin = await As(Admin, "ADM");
+        await admin.Post("api/user/insert", ("nik", nik), ("role_id", role), ("site", site), ("dept", dept));
+    }
+
     public static async Task<JsonElement> Json(HttpResponseMessage answer)
     {
         Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
