@@ -121,3 +121,21 @@ CREATE TABLE ams_request_detail (
     thinktank_by       varchar(20), thinktank_sign varchar(200), thinktank_sign_path varchar(300),
     director_by        varchar(20), director_sign varchar(200), director_sign_path varchar(300)
 );
+
+CREATE TABLE ams_handout (
+    handout_number    varchar(40) PRIMARY KEY,
+    handout_date      timestamp,
+    asset_code        varchar(40),
+    asset_spec        text,
+    req_number        varchar(40),
+    req_dept          varchar(10),
+    user_accept_by    varchar(20),
+    it_process_by     varchar(20),
+    it_process_remark text,
+    it_sign_name      varchar(200),
+    it_sign_path      varchar(300),
+    user_sign_name    varchar(200),
+    user_sign_path    varchar(300),
+    created_by        varchar(20),
+    created_at        timestamp DEFAULT now()
+);

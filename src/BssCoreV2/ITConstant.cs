@@ -25,15 +25,16 @@ namespace BssCoreV2.Constant
             static readonly List<string> Head = new List<string> { "AmsChg", "AmsReq", "AmsRdt", "AmsRva", "AmsHdo", "AmsBdo" };
             static readonly List<string> Staff = new List<string> { "AmsChg", "AmsReq", "AmsRdt", "AmsHdo" };
             static readonly List<string> Approver = new List<string> { "AmsChg", "AmsReq", "AmsRdt", "AmsRva" };
+            static readonly List<string> Executive = new List<string> { "AmsDbo", "AmsChg", "AmsRdt", "AmsRva" };
 
-            /// <summary>Role code to the menus it sees; only roles holding AmsDbo get the dashboard.</summary>
+            /// <summary>Role code to the menus it sees; only roles holding AmsDbo get the dashboard, and every role without it holds AmsReq.</summary>
             public static readonly Dictionary<string, List<string>> DcAccessMenu = new Dictionary<string, List<string>>
             {
                 { "ADM", All }, { "SIH", It }, { "SIS", It },
                 { "SHO", Staff }, { "SSS", Staff },
                 { "KHO", Head }, { "KSO", Head }, { "KST", Head }, { "KSS", Head }, { "PMS", Head },
                 { "SHR", Approver }, { "SCC", Approver }, { "CC", Approver }, { "ITD", Approver },
-                { "ITO", Approver }, { "THT", Approver }, { "DIR", Approver }
+                { "ITO", Approver }, { "THT", Executive }, { "DIR", Executive }
             };
 
             /// <summary>Role code to the pages it may open.</summary>

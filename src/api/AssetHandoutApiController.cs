@@ -5,12 +5,10 @@ using ItServiceV1.Service.Ams;
 using ItServiceV1.ViewModel.Ams;
 using HrServiceV1.Service.Erp;
 using iText.IO.Image;
-using iText.Kernel.Colors;
 using iText.Kernel.Font;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf;
 using iText.Kernel.Pdf.Canvas;
-using iText.Kernel.Pdf.Tagging;
 using iText.Layout;
 using iText.Layout.Borders;
 using iText.Layout.Element;
@@ -121,8 +119,8 @@ namespace ITSM.Controllers.api
                 model.user_accept_by = Session["nik"].ToString();
                 filename = "{0}" + model.user_accept_by + "handout_user_sign.png";
                 fullpath = string.Format(filename, serverPath);
-                model.it_sign_name = model.user_accept_by + "handout_user_sign.png";
-                model.it_sign_path = dirPath;
+                model.user_sign_name = model.user_accept_by + "handout_user_sign.png";
+                model.user_sign_path = dirPath;
             }
 
             if (model.it_sign_encode != null)

@@ -73,4 +73,20 @@ public class AssetTests
         Assert.Equal(0, Count(lastYear, "Rusak"));
         Assert.Equal(Count(population, "SMD") + 2, Count(await admin.Post("api/home/get/graph/allpopulation"), "SMD"));
     }
+
+    [Fact]
+    public async Task DashboardFiguresCountASubmittedRequest()
+    {
+        await Site.Grant("100004", "SHO", "JKT", "FIN");
+        var requester = await Site.As("100004", "SHO");
+        var period = new[] { ("site", ""), ("year", ""), ("month", "") };
+        var tiles = await requester.Post("api/home/getthumbnail");
+        var total = await requester.Post("api/home/get/graph/totalreq", period);
+        int Laptops(JsonElement e) => e.GetProperty("Value").EnumerateArray().Where(c => c.GetProperty("name").GetString() == "laptop kantor").Sum(c => c.GetProperty("total").GetInt32());
+
+        await RequestTests.Submit();
+        Assert.Equal(Count(tiles, "Pengajuan") + 1, Count(await requester.Post("api/home/getthumbnail"), "Pengajuan"));
+        Assert.Equal(Laptops(total) + 1, Laptops(await requester.Post("api/home/get/graph/totalreq", period)));
+        Assert.Equal(0, Laptops(await requester.Post("api/home/get/graph/totalreq", ("site", "BPN"), ("year", ""), ("month", ""))));
+    }
 }
