@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data;
 using BssCoreV2.Constant;
 using BssCoreV2.Extension;
+using Dapper;
 using Npgsql;
 
 namespace BssCoreV2.Data
@@ -15,6 +16,13 @@ namespace BssCoreV2.Data
             var conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings[name].ConnectionString);
             conn.Open();
             return conn;
+        }
+
+        /// <summary>The prefix and the next three-digit number after the highest value of that column starting with it.</summary>
+        public static string NextNumber(IDbConnection db, string table, string column, string prefix)
+        {
+            var last = db.ExecuteScalar<string>($"SELECT MAX({column}) FROM {table} WHERE {column} LIKE @like", new { like = prefix + "%" });
+            return prefix + ((last == null ? 0 : int.Parse(last.Substring(prefix.Length))) + 1).ToString("000");
         }
 
         /// <summary>Runs the work on an open connection; an exception becomes a 500 answer in failFormat.</summary>

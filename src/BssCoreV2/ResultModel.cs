@@ -1,4 +1,5 @@
 using BssCoreV2.Constant;
+using BssCoreV2.Localization;
 
 namespace BssCoreV2.Extension
 {
@@ -17,6 +18,12 @@ namespace BssCoreV2.Extension
         public static ResultModel<T> Fail(AppRespondCode code, string message)
         {
             return new ResultModel<T> { StatusCode = (int)code, StatusMessage = message };
+        }
+
+        /// <summary>Ok when rows were changed; else a 404 answer in failFormat saying the key was not found.</summary>
+        public static ResultModel<T> Found(int rows, T value, string message, string failFormat, object key)
+        {
+            return rows == 0 ? Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(failFormat, string.Format(AppMessage.CORE_DATA_NOT_FOUND, key))) : Ok(value, message);
         }
     }
 }

@@ -95,6 +95,7 @@ public class RequestTests
         Assert.Equal(JsonValueKind.Null, (await head.Post("api/request/get/emp", ("nik", "100005"))).GetProperty("Value").ValueKind);
         Assert.Equal("200", await head.Open("pengajuan"));
         Assert.Equal("200", await head.Open("pengajuan/validasi?reqId=X"));
+        Assert.Contains("REQ-X", await head.Http.GetStringAsync("pengajuan/detail?reqId=REQ-X"));
         Assert.Equal("/", await (await Site.As(Site.Admin, "DIR")).Open("pengajuan"));
         Assert.Equal("200", await (await Site.As(Site.Admin, "DIR")).Open("pengajuan/approval"));
     }

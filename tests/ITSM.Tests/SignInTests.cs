@@ -15,6 +15,9 @@ public class SignInTests
         var roles = await site.Post("api/user/getrole");
         Assert.Contains(roles.GetProperty("Value").EnumerateArray(), r => r.GetProperty("role_id").GetString() == "ADM" && r.GetProperty("role_name").GetString() == "Administrator");
         Assert.Equal("200", await site.Open("login/role"));
+
+        Assert.Equal("200", await site.Open("login"));
+        Assert.Equal("/login", await site.Open("login/role"));
     }
 
     [Theory]
@@ -53,5 +56,7 @@ public class SignInTests
         Assert.Equal("/pengajuan", await staff.Open(""));
         Assert.Equal("/login", await new Site().Open(""));
         Assert.Equal("/login", await new Site().Open("login/role"));
+        Assert.Contains("Your application description page.", await admin.Http.GetStringAsync("Home/About"));
+        Assert.Contains("Your contact page.", await admin.Http.GetStringAsync("Home/Contact"));
     }
 }

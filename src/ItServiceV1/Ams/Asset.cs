@@ -75,10 +75,7 @@ namespace ItServiceV1.Service.Ams
         {
             var prefix = $"{model.asset_site}-{model.type_code}-{DateTime.Now:yyyyMM}-";
             using (var db = Database.Open("AmsDb"))
-            {
-                var last = db.ExecuteScalar<string>("SELECT MAX(asset_num) FROM ams_asset WHERE asset_num LIKE @like", new { like = prefix + "%" });
-                return prefix + ((last == null ? 0 : int.Parse(last.Substring(prefix.Length))) + 1).ToString("000");
-            }
+                return Database.NextNumber(db, "ams_asset", "asset_num", prefix);
         }
 
         public ResultModel<AssetViewModel> Insert(AssetViewModel model)
@@ -95,16 +92,14 @@ namespace ItServiceV1.Service.Ams
         {
             var set = string.Join(", ", Fields.Split(new[] { ", " }, StringSplitOptions.None)
                 .Select(f => f.Contains("photo") || f.StartsWith("sn_") ? $"{f} = COALESCE(@{f}, {f})" : $"{f} = @{f}"));
-            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => db.Execute($"UPDATE ams_asset SET {set} WHERE asset_num = @asset_num", model) == 0
-                ? ResultModel<AssetViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.asset_num)))
-                : ResultModel<AssetViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.asset_num)));
+            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => ResultModel<AssetViewModel>.Found(db.Execute($"UPDATE ams_asset SET {set} WHERE asset_num = @asset_num", model),
+                model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.asset_num), AppMessage.CORE_UPDATE_FAIL, model.asset_num));
         }
 
         public ResultModel<AssetViewModel> Delete(AssetViewModel model)
         {
-            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => db.Execute("DELETE FROM ams_asset WHERE asset_num = @asset_num", model) == 0
-                ? ResultModel<AssetViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_DELETE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.asset_num)))
-                : ResultModel<AssetViewModel>.Ok(model, string.Format(AppMessage.CORE_DELETE_SUCCESS, model.asset_num)));
+            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => ResultModel<AssetViewModel>.Found(db.Execute("DELETE FROM ams_asset WHERE asset_num = @asset_num", model),
+                model, string.Format(AppMessage.CORE_DELETE_SUCCESS, model.asset_num), AppMessage.CORE_DELETE_FAIL, model.asset_num));
         }
 
         static ResultModel<List<AssetViewModel>> List(string sql, object param)

@@ -61,14 +61,10 @@ namespace ItServiceV1.Service.Ams
                 if (!string.IsNullOrEmpty(model.handout_number))
                 {
                     var set = string.Join(", ", Fields.Select(f => $"{f} = COALESCE(@{f}, {f})"));
-                    if (db.Execute($"UPDATE ams_handout SET {set} WHERE handout_number = @handout_number", model) == 0)
-                        return ResultModel<AssetHandoutViewModel>.Fail(BssCoreV2.Constant.AppRespondCode.STATUS_NOT_FOUND,
-                            string.Format(AppMessage.CORE_SAVE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.handout_number)));
-                    return ResultModel<AssetHandoutViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.handout_number));
+                    return ResultModel<AssetHandoutViewModel>.Found(db.Execute($"UPDATE ams_handout SET {set} WHERE handout_number = @handout_number", model),
+                        model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.handout_number), AppMessage.CORE_SAVE_FAIL, model.handout_number);
                 }
-                var prefix = $"BAST-{DateTime.Now:yyyyMM}-";
-                var last = db.ExecuteScalar<string>("SELECT MAX(handout_number) FROM ams_handout WHERE handout_number LIKE @like", new { like = prefix + "%" });
-                model.handout_number = prefix + ((last == null ? 0 : int.Parse(last.Substring(prefix.Length))) + 1).ToString("000");
+                model.handout_number = Database.NextNumber(db, "ams_handout", "handout_number", $"BAST-{DateTime.Now:yyyyMM}-");
                 model.handout_date = model.handout_date ?? DateTime.Today;
                 db.Execute($"INSERT INTO ams_handout (handout_number, {string.Join(", ", Fields)}, created_by) VALUES (@handout_number, @{string.Join(", @", Fields)}, @created_by)", model);
                 return ResultModel<AssetHandoutViewModel>.Ok(model, string.Format(AppMessage.CORE_SAVE_SUCCESS, model.handout_number));

@@ -63,16 +63,14 @@ namespace ItServiceV1.Service.Ams
         {
             if (string.IsNullOrWhiteSpace(_name(model)))
                 return ResultModel<T>.Fail(AppRespondCode.STATUS_BAD_REQUEST, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_EMPTY, "Nama")));
-            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => db.Execute(UpdateSql, model) == 0
-                ? ResultModel<T>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, _key(model))))
-                : ResultModel<T>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, _what)));
+            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => ResultModel<T>.Found(db.Execute(UpdateSql, model),
+                model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, _what), AppMessage.CORE_UPDATE_FAIL, _key(model)));
         }
 
         public ResultModel<T> Delete(T model)
         {
-            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => db.Execute($"DELETE FROM {_table} WHERE {_code} = @code", new { code = _key(model) }) == 0
-                ? ResultModel<T>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_DELETE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, _key(model))))
-                : ResultModel<T>.Ok(model, string.Format(AppMessage.CORE_DELETE_SUCCESS, _what)));
+            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => ResultModel<T>.Found(db.Execute($"DELETE FROM {_table} WHERE {_code} = @code", new { code = _key(model) }),
+                model, string.Format(AppMessage.CORE_DELETE_SUCCESS, _what), AppMessage.CORE_DELETE_FAIL, _key(model)));
         }
     }
 

@@ -129,10 +129,7 @@ namespace ItServiceV1.Service.Ams
         {
             var prefix = $"REQ-{model.req_dept}-{model.req_date:yyyyMM}-";
             using (var db = Database.Open("AmsDb"))
-            {
-                var last = db.ExecuteScalar<string>("SELECT MAX(req_number) FROM ams_request WHERE req_number LIKE @like", new { like = prefix + "%" });
-                return prefix + ((last == null ? 0 : int.Parse(last.Substring(prefix.Length))) + 1).ToString("000");
-            }
+                return Database.NextNumber(db, "ams_request", "req_number", prefix);
         }
 
         public ResultModel<RequestViewModel> Insert(RequestViewModel model, RequestDetailViewModel detail)
@@ -185,9 +182,7 @@ namespace ItServiceV1.Service.Ams
                         " updated_at = now() WHERE req_number = @req_number", model, tx);
                     db.Execute($"UPDATE ams_request_detail SET {Keep(DetailFields)} WHERE req_number = @req_number", detail, tx);
                     tx.Commit();
-                    return rows == 0
-                        ? ResultModel<RequestViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.req_number)))
-                        : ResultModel<RequestViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.req_number));
+                    return ResultModel<RequestViewModel>.Found(rows, model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.req_number), AppMessage.CORE_UPDATE_FAIL, model.req_number);
                 }
             });
         }
@@ -197,9 +192,8 @@ namespace ItServiceV1.Service.Ams
             return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db =>
             {
                 db.Execute("DELETE FROM ams_request_detail WHERE req_number = @req_number", model);
-                return db.Execute("DELETE FROM ams_request WHERE req_number = @req_number", model) == 0
-                    ? ResultModel<RequestViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_DELETE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.req_number)))
-                    : ResultModel<RequestViewModel>.Ok(model, string.Format(AppMessage.CORE_DELETE_SUCCESS, model.req_number));
+                return ResultModel<RequestViewModel>.Found(db.Execute("DELETE FROM ams_request WHERE req_number = @req_number", model),
+                    model, string.Format(AppMessage.CORE_DELETE_SUCCESS, model.req_number), AppMessage.CORE_DELETE_FAIL, model.req_number);
             });
         }
 

@@ -47,17 +47,14 @@ namespace ItServiceV1.Service.Ams
 
         public ResultModel<StandardizationViewModel> Update(StandardizationViewModel model)
         {
-            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => db.Execute("UPDATE ams_standard SET standard_dept = @standard_dept," +
-                    " type_code = @type_code, standard_desc = @standard_desc WHERE id = @id", model) == 0
-                ? ResultModel<StandardizationViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.id)))
-                : ResultModel<StandardizationViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "standarisasi")));
+            return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db => ResultModel<StandardizationViewModel>.Found(db.Execute("UPDATE ams_standard SET standard_dept = @standard_dept," +
+                    " type_code = @type_code, standard_desc = @standard_desc WHERE id = @id", model), model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "standarisasi"), AppMessage.CORE_UPDATE_FAIL, model.id));
         }
 
         public ResultModel<StandardizationViewModel> Delete(StandardizationViewModel model)
         {
-            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => db.Execute("DELETE FROM ams_standard WHERE id = @id", model) == 0
-                ? ResultModel<StandardizationViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_DELETE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.id)))
-                : ResultModel<StandardizationViewModel>.Ok(model, string.Format(AppMessage.CORE_DELETE_SUCCESS, "standarisasi")));
+            return Database.Run("AmsDb", AppMessage.CORE_DELETE_FAIL, db => ResultModel<StandardizationViewModel>.Found(db.Execute("DELETE FROM ams_standard WHERE id = @id", model),
+                model, string.Format(AppMessage.CORE_DELETE_SUCCESS, "standarisasi"), AppMessage.CORE_DELETE_FAIL, model.id));
         }
     }
 }

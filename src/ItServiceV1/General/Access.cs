@@ -67,17 +67,15 @@ namespace ItServiceV1.Service.General
         public ResultModel<AccessViewModel> Update(AccessViewModel model)
         {
             return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db =>
-                db.Execute("UPDATE it_access SET role_id = @role_id, site = @site, dept = @dept WHERE id = @id", model) == 0
-                    ? ResultModel<AccessViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.id)))
-                    : ResultModel<AccessViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "akses")));
+                ResultModel<AccessViewModel>.Found(db.Execute("UPDATE it_access SET role_id = @role_id, site = @site, dept = @dept WHERE id = @id", model),
+                    model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "akses"), AppMessage.CORE_UPDATE_FAIL, model.id));
         }
 
         /// <summary>Sets that nik's password back to its nik.</summary>
         public ResultModel<AccessViewModel> ResetPassword(AccessViewModel model)
         {
-            return SetPassword(model.nik, model.nik, null) == 0
-                ? ResultModel<AccessViewModel>.Fail(AppRespondCode.STATUS_NOT_FOUND, string.Format(AppMessage.CORE_UPDATE_FAIL, string.Format(AppMessage.CORE_DATA_NOT_FOUND, model.nik)))
-                : ResultModel<AccessViewModel>.Ok(model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "password"));
+            return ResultModel<AccessViewModel>.Found(SetPassword(model.nik, model.nik, null),
+                model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, "password"), AppMessage.CORE_UPDATE_FAIL, model.nik);
         }
 
         /// <summary>The old password must match and the new one must not be empty.</summary>
