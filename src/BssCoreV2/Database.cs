@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Configuration;
 using System.Data;
 using BssCoreV2.Constant;
@@ -23,6 +25,12 @@ namespace BssCoreV2.Data
         {
             var last = db.ExecuteScalar<string>($"SELECT MAX({column}) FROM {table} WHERE {column} LIKE @like", new { like = prefix + "%" });
             return prefix + ((last == null ? 0 : int.Parse(last.Substring(prefix.Length))) + 1).ToString("000");
+        }
+
+        /// <summary>A SET list where each field left null by the caller keeps the stored value.</summary>
+        public static string KeepStored(IEnumerable<string> fields)
+        {
+            return string.Join(", ", fields.Select(f => $"{f} = COALESCE(@{f}, {f})"));
         }
 
         /// <summary>Runs the work on an open connection; an exception becomes a 500 answer in failFormat.</summary>

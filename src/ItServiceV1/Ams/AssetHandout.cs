@@ -60,8 +60,7 @@ namespace ItServiceV1.Service.Ams
             {
                 if (!string.IsNullOrEmpty(model.handout_number))
                 {
-                    var set = string.Join(", ", Fields.Select(f => $"{f} = COALESCE(@{f}, {f})"));
-                    return ResultModel<AssetHandoutViewModel>.Found(db.Execute($"UPDATE ams_handout SET {set} WHERE handout_number = @handout_number", model),
+                    return ResultModel<AssetHandoutViewModel>.Found(db.Execute($"UPDATE ams_handout SET {Database.KeepStored(Fields)} WHERE handout_number = @handout_number", model),
                         model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.handout_number), AppMessage.CORE_SAVE_FAIL, model.handout_number);
                 }
                 model.handout_number = Database.NextNumber(db, "ams_handout", "handout_number", $"BAST-{DateTime.Now:yyyyMM}-");

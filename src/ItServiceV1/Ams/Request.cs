@@ -178,9 +178,9 @@ namespace ItServiceV1.Service.Ams
             {
                 using (var tx = db.BeginTransaction())
                 {
-                    var rows = db.Execute($"UPDATE ams_request SET {Keep(RequestFields)}, updated_by = @created_by," +
+                    var rows = db.Execute($"UPDATE ams_request SET {Database.KeepStored(RequestFields)}, updated_by = @created_by," +
                         " updated_at = now() WHERE req_number = @req_number", model, tx);
-                    db.Execute($"UPDATE ams_request_detail SET {Keep(DetailFields)} WHERE req_number = @req_number", detail, tx);
+                    db.Execute($"UPDATE ams_request_detail SET {Database.KeepStored(DetailFields)} WHERE req_number = @req_number", detail, tx);
                     tx.Commit();
                     return ResultModel<RequestViewModel>.Found(rows, model, string.Format(AppMessage.CORE_UPDATE_SUCCESS, model.req_number), AppMessage.CORE_UPDATE_FAIL, model.req_number);
                 }
@@ -195,11 +195,6 @@ namespace ItServiceV1.Service.Ams
                 return ResultModel<RequestViewModel>.Found(db.Execute("DELETE FROM ams_request WHERE req_number = @req_number", model),
                     model, string.Format(AppMessage.CORE_DELETE_SUCCESS, model.req_number), AppMessage.CORE_DELETE_FAIL, model.req_number);
             });
-        }
-
-        static string Keep(IEnumerable<string> fields)
-        {
-            return string.Join(", ", fields.Select(f => $"{f} = COALESCE(@{f}, {f})"));
         }
     }
 }
