@@ -32,7 +32,7 @@ namespace ITSM.Controllers
             ViewBag.Page = "B.A Serah Terima";
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = String.Format(BssCoreV2.Localization.AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = String.Format(BssCoreV2.Localization.AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
             else
@@ -49,7 +49,7 @@ namespace ITSM.Controllers
                 }
                 else 
                 {
-                    ViewBag.TempAlert = String.Format(BssCoreV2.Localization.AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+                    TempData["TempAlert"] = String.Format(BssCoreV2.Localization.AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
                     return RedirectToAction("", "");
                 }
             }

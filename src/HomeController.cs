@@ -21,7 +21,7 @@ namespace ITSM.Controllers
             // only after login.
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
             else

@@ -28,7 +28,7 @@ namespace ITSM.Controllers
             // The role page needs a logged-in user and otherwise sends them back to login.
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
             else

@@ -23,7 +23,7 @@ namespace ITSM.Controllers
             // Session["role_id"].
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
 
@@ -38,7 +38,7 @@ namespace ITSM.Controllers
             }
             else
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
                 return RedirectToAction("", "");
             }
         }
@@ -51,7 +51,7 @@ namespace ITSM.Controllers
 
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
 
@@ -64,7 +64,7 @@ namespace ITSM.Controllers
             }
             else
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
                 return RedirectToAction("", "");
             }
         }
@@ -77,7 +77,7 @@ namespace ITSM.Controllers
 
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
 
@@ -95,7 +95,7 @@ namespace ITSM.Controllers
             }
             else
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
                 return RedirectToAction("", "");
             }
         }
@@ -103,15 +103,21 @@ namespace ITSM.Controllers
         [Route("approval")]
         public ActionResult Approval()
         {
-            // This page only checks for a login, with no role check, and it sends users without
-            // one to home rather than to login.
+            // Users without a login are sent to home rather than to login; approving takes the
+            // validation code AmsRva, as the validation page does.
             if (Session["nik"] == null)
             {
                 return RedirectToAction("", "home");
             }
 
             ViewBag.Page = "Approval Pengajuan";
-            return View();
+            if (ITConstant.AmsMenuCode.DcAccessSubMenu[Session["role_id"].ToString()].Any(x => x == "AmsRva"))
+            {
+                return View();
+            }
+
+            TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+            return RedirectToAction("", "");
         }
 
         public Dictionary<string, string> GetMonth()

@@ -28,8 +28,7 @@ namespace ITSM.Controllers
             ViewBag.Page = "Standarisasi";
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
-                // Setting ViewBag before a redirect does not reach the next request.
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
             // Indexing the dictionary throws KeyNotFoundException if the role has no entry, and a
@@ -42,7 +41,7 @@ namespace ITSM.Controllers
             }
             else
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
                 return RedirectToAction("", "");
             }
         }

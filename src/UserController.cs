@@ -17,7 +17,7 @@ namespace ITSM.Controllers
             ViewBag.Page = "Autentikasi";
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
 
@@ -31,7 +31,7 @@ namespace ITSM.Controllers
                 return View();
             }
 
-            ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+            TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
             return RedirectToAction("", "");
         }
 
@@ -41,7 +41,7 @@ namespace ITSM.Controllers
             ViewBag.Page = "Ganti Password";
             if (Session["nik"] == null)
             {
-                ViewBag.TempAlert = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
+                TempData["TempAlert"] = string.Format(AppMessage.CORE_LOGIN_FAIL, "Silahkan login Kembali");
                 return RedirectToAction("", "login");
             }
 
@@ -55,7 +55,7 @@ namespace ITSM.Controllers
                 return View();
             }
 
-            ViewBag.TempAlert = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
+            TempData["TempAlert"] = string.Format(AppMessage.CORE_ACCESS_INVALID, ViewBag.Page);
             return RedirectToAction("", "");
         }
 

@@ -1,4 +1,6 @@
+using BssCoreV2.Constant;
 using BssCoreV2.Extension;
+using BssCoreV2.Localization;
 using ItServiceV1.ViewModel.General;
 using ItServiceV1.Service.General;
 using System.Web.Mvc;
@@ -62,6 +64,7 @@ namespace ITSM.Controllers.api
         [HttpPost, Route("insert")]
         public ActionResult Insert(AccessViewModel model)
         {
+            if (!MayManage()) return Refused();
             model.created_by = Session["nik"].ToString();
             var result = _svc.Insert(model);
             return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
@@ -70,6 +73,7 @@ namespace ITSM.Controllers.api
         [HttpPost, Route("update")]
         public ActionResult Update(AccessViewModel model)
         {
+            if (!MayManage()) return Refused();
             model.created_by = Session["nik"].ToString();
             var result = _svc.Update(model);
             return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
@@ -78,6 +82,7 @@ namespace ITSM.Controllers.api
         [HttpPost, Route("reset")]
         public ActionResult ResetPass(AccessViewModel model)
         {
+            if (!MayManage()) return Refused();
             model.created_by = Session["nik"].ToString();
             var result = _svc.ResetPassword(model);
             return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
@@ -92,6 +97,16 @@ namespace ITSM.Controllers.api
 
         #endregion
 
-       
+        /// <summary>Granting, changing and resetting accesses takes the access page's code AmsAut.</summary>
+        private bool MayManage()
+        {
+            return Session["role_id"] != null && ITConstant.AmsMenuCode.DcAccessSubMenu[Session["role_id"].ToString()].Contains("AmsAut");
+        }
+
+        private ActionResult Refused()
+        {
+            var result = ResultModel<AccessViewModel>.Fail(AppRespondCode.STATUS_UNAUTHORIZED, string.Format(AppMessage.CORE_ACCESS_INVALID, ITConstant.AmsMenuCode.DcMenu["AmsAut"]));
+            return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
+        }
     }
 }

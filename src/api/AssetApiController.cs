@@ -119,7 +119,7 @@ namespace ITSM.Controllers.api
             model.asset_model = Request.Form["asset_model"];
             model.asset_merk = Request.Form["asset_merk"];
             model.asset_sn = Request.Form["asset_sn"];
-            model.asset_price = Convert.ToDecimal(Request.Form["asset_price"]);
+            model.asset_price = Convert.ToDecimal(Request.Form["asset_price"] == "" ? null : Request.Form["asset_price"]);
 
             model.created_by = Session["nik"].ToString();
 
@@ -203,7 +203,7 @@ namespace ITSM.Controllers.api
             model.asset_model = Request.Form["asset_model"];
             model.asset_merk = Request.Form["asset_merk"];
             model.asset_sn = Request.Form["asset_sn"];
-            model.asset_price = Convert.ToDecimal(Request.Form["asset_price"]);
+            model.asset_price = Convert.ToDecimal(Request.Form["asset_price"] == "" ? null : Request.Form["asset_price"]);
 
             model.created_by = Session["nik"].ToString();
 
@@ -211,7 +211,9 @@ namespace ITSM.Controllers.api
 
             if (Request.Files.Count > 0)
             {
-                var m = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString();
+                // Photos stay in the asset's creation-month folder, where delete looks for them.
+                var created = model.created_at ?? DateTime.Now;
+                var m = created.Year.ToString() + created.Month.ToString();
                 _path = "~/Content/Doc/Upload/AMS/" + model.asset_site + "/" + m + "/" + model.asset_num;
                 var path = Server.MapPath(_path);
 

@@ -185,6 +185,7 @@ namespace ITSM.Controllers.api
             TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
 
             string signImagePath = string.Empty;
+            string userSignImagePath = string.Empty;
             string base64String = string.Empty;
 
             if (model.it_sign_name != null)
@@ -193,7 +194,7 @@ namespace ITSM.Controllers.api
             }
             if (model.user_sign_name != null)
             {
-                signImagePath = Server.MapPath(model.user_sign_path + "/" + model.user_sign_name);
+                userSignImagePath = Server.MapPath(model.user_sign_path + "/" + model.user_sign_name);
             }
 
             #region IText7
@@ -404,6 +405,8 @@ namespace ITSM.Controllers.api
                 cell21.SetBorder(Border.NO_BORDER);
 
                 Cell cell22 = new Cell(0, 2).Add(new Paragraph(""));
+                if (signImagePath != string.Empty)
+                    cell22.Add(new Image(ImageDataFactory.Create(signImagePath)).SetWidth(UnitValue.CreatePercentValue(45f)));
                 cell22.SetFont(font);
                 cell22.SetFontSize(11f);
                 cell22.SetVerticalAlignment(VerticalAlignment.MIDDLE);
@@ -412,6 +415,8 @@ namespace ITSM.Controllers.api
                 cell22.SetHeight(50f);
 
                 Cell cell23 = new Cell(0, 2).Add(new Paragraph(""));
+                if (userSignImagePath != string.Empty)
+                    cell23.Add(new Image(ImageDataFactory.Create(userSignImagePath)).SetWidth(UnitValue.CreatePercentValue(45f)));
                 cell23.SetFont(font);
                 cell23.SetFontSize(11f);
                 cell23.SetTextAlignment(TextAlignment.LEFT);
@@ -823,7 +828,7 @@ namespace ITSM.Controllers.api
                 var mimeType = MimeMapping.GetMimeMapping(pdfPath);
                 ContentDisposition cd = new ContentDisposition
                 {
-                    FileName = pdfMaster,
+                    FileName = System.IO.Path.GetFileName(pdfPath),
                     Inline = true
                 };
                 Response.AppendHeader("Content-Disposition", cd.ToString());

@@ -170,7 +170,7 @@ namespace ITSM.Controllers.api
                         {
                             string fileName = file.FileName.Substring(file.FileName.LastIndexOf("\\") + 1);
 
-                            if (new string[] { ".pdf", ".PDF", ".Pdf"}.Any(x => fileName.Contains(x)))
+                            if (new string[] { ".pdf", ".PDF", ".Pdf"}.Any(x => fileName.EndsWith(x)))
                             {
                                 if (new string[] { "JOBDESC", "Jobdesc", "jobdesc" }.Any(x => fileName.Contains(x)) && fileName.Contains(model.req_dept))
                                 {
@@ -213,12 +213,10 @@ namespace ITSM.Controllers.api
                             }
                         }
                     }
-
-
-                    if(result.StatusCode != (int)AppRespondCode.STATUS_NO_CONTENT)
-                        result = _svc.Insert(model, detail);
-
                 }
+
+                if(result.StatusCode != (int)AppRespondCode.STATUS_NO_CONTENT)
+                    result = _svc.Insert(model, detail);
             }
             catch (Exception ex)
             {
@@ -1162,50 +1160,56 @@ namespace ITSM.Controllers.api
             jobTitleDr1Cell.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
 
 
-            tableSign22Col1.AddCell(parafDeptCell);
-            tableSign22Col1.AddCell(parafPmCell);
-            tableSign22Col1.AddCell(parafCcCell);
-            tableSign22Col1.AddCell(parafItDevCell);
-            tableSign22Col1.AddCell(parafItOpCell);
-            tableSign22Col1.AddCell(parafThinkTankCell);
-            tableSign22Col1.AddCell(parafDirectorCell);
-            tableSign22Col1.AddCell(nameDeptCell);
-            tableSign22Col1.AddCell(namePmCell);
-            tableSign22Col1.AddCell(nameCcCell);
-            tableSign22Col1.AddCell(nameIt1Cell);
-            tableSign22Col1.AddCell(nameIt2Cell);
-            tableSign22Col1.AddCell(nameTT1Cell);
-            tableSign22Col1.AddCell(nameDr1Cell);
-            tableSign22Col1.AddCell(jobTitleDeptCell);
-            tableSign22Col1.AddCell(jobTitlePmCell);
-            tableSign22Col1.AddCell(jobTitleCcCell);
-            tableSign22Col1.AddCell(jobTitleIt1Cell);
-            tableSign22Col1.AddCell(jobTitleIt2Cell);
-            tableSign22Col1.AddCell(jobTitleTT1Cell);
-            tableSign22Col1.AddCell(jobTitleDr1Cell);
+            // A cell belongs to one table, so only the table that is printed takes the shared cells.
+            if (site != "JKT")
+            {
+                tableSign22Col1.AddCell(parafDeptCell);
+                tableSign22Col1.AddCell(parafPmCell);
+                tableSign22Col1.AddCell(parafCcCell);
+                tableSign22Col1.AddCell(parafItDevCell);
+                tableSign22Col1.AddCell(parafItOpCell);
+                tableSign22Col1.AddCell(parafThinkTankCell);
+                tableSign22Col1.AddCell(parafDirectorCell);
+                tableSign22Col1.AddCell(nameDeptCell);
+                tableSign22Col1.AddCell(namePmCell);
+                tableSign22Col1.AddCell(nameCcCell);
+                tableSign22Col1.AddCell(nameIt1Cell);
+                tableSign22Col1.AddCell(nameIt2Cell);
+                tableSign22Col1.AddCell(nameTT1Cell);
+                tableSign22Col1.AddCell(nameDr1Cell);
+                tableSign22Col1.AddCell(jobTitleDeptCell);
+                tableSign22Col1.AddCell(jobTitlePmCell);
+                tableSign22Col1.AddCell(jobTitleCcCell);
+                tableSign22Col1.AddCell(jobTitleIt1Cell);
+                tableSign22Col1.AddCell(jobTitleIt2Cell);
+                tableSign22Col1.AddCell(jobTitleTT1Cell);
+                tableSign22Col1.AddCell(jobTitleDr1Cell);
 
-            tableSignAttachment3.Add(tableSign22Col1);
+                tableSignAttachment3.Add(tableSign22Col1);
+            }
+            else
+            {
+                tableSign22Col.AddCell(parafDeptCell);
+                tableSign22Col.AddCell(parafCcCell);
+                tableSign22Col.AddCell(parafItDevCell);
+                tableSign22Col.AddCell(parafItOpCell);
+                tableSign22Col.AddCell(parafThinkTankCell);
+                tableSign22Col.AddCell(parafDirectorCell);
+                tableSign22Col.AddCell(nameDeptCell);
+                tableSign22Col.AddCell(nameCcCell);
+                tableSign22Col.AddCell(nameIt1Cell);
+                tableSign22Col.AddCell(nameIt2Cell);
+                tableSign22Col.AddCell(nameTT1Cell);
+                tableSign22Col.AddCell(nameDr1Cell);
+                tableSign22Col.AddCell(jobTitleDeptCell);
+                tableSign22Col.AddCell(jobTitleCcCell);
+                tableSign22Col.AddCell(jobTitleIt1Cell);
+                tableSign22Col.AddCell(jobTitleIt2Cell);
+                tableSign22Col.AddCell(jobTitleTT1Cell);
+                tableSign22Col.AddCell(jobTitleDr1Cell);
 
-            tableSign22Col.AddCell(parafDeptCell);
-            tableSign22Col.AddCell(parafCcCell);
-            tableSign22Col.AddCell(parafItDevCell);
-            tableSign22Col.AddCell(parafItOpCell);
-            tableSign22Col.AddCell(parafThinkTankCell);
-            tableSign22Col.AddCell(parafDirectorCell);
-            tableSign22Col.AddCell(nameDeptCell);
-            tableSign22Col.AddCell(nameCcCell);
-            tableSign22Col.AddCell(nameIt1Cell);
-            tableSign22Col.AddCell(nameIt2Cell);
-            tableSign22Col.AddCell(nameTT1Cell);
-            tableSign22Col.AddCell(nameDr1Cell);
-            tableSign22Col.AddCell(jobTitleDeptCell);
-            tableSign22Col.AddCell(jobTitleCcCell);
-            tableSign22Col.AddCell(jobTitleIt1Cell);
-            tableSign22Col.AddCell(jobTitleIt2Cell);
-            tableSign22Col.AddCell(jobTitleTT1Cell);
-            tableSign22Col.AddCell(jobTitleDr1Cell);
-
-            tableSignAttachment2.Add(tableSign22Col);
+                tableSignAttachment2.Add(tableSign22Col);
+            }
 
             tableSign.AddCell(proposedByTitle);
             tableSign.AddCell(knownByTitle);
@@ -1281,6 +1285,7 @@ namespace ITSM.Controllers.api
             tableBody.AddCell(tableSpace2);
             tableBody.AddCell(tableSpace3);
             tableBody.AddCell(notation1);
+            tableBody.AddCell(notation2);
             tableBody.AddCell(notation3);
             tableBody.AddCell(notation4);
             tableBody.AddCell(notation5);
@@ -1329,7 +1334,7 @@ namespace ITSM.Controllers.api
 
             ContentDisposition cd = new ContentDisposition
             {
-                FileName = pdfFormat,
+                FileName = System.IO.Path.GetFileName(pdfDestLoc),
                 Inline = true
             };
             Response.AppendHeader("Content-Disposition", cd.ToString());

@@ -3,6 +3,7 @@ using BssCoreV2.Extension;
 using ItServiceV1.Service.General;
 using ItServiceV1.ViewModel.Ams;
 using ItServiceV1.ViewModel.General;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
@@ -47,7 +48,7 @@ namespace ITSM.Controllers.api
         [Route("getrole")]
         public ActionResult GetRole(LoginViewModel model)
         {
-            var result = _svc.GetRoleByNik(Session["nik"].ToString());
+            var result = _svc.GetRoleByNik(Session["nik"]?.ToString());
 
             var json = new JsonResult()
             {
@@ -67,6 +68,11 @@ namespace ITSM.Controllers.api
             {
                 result.StatusCode = 500;
                 result.StatusMessage = "Role belum dipilih";
+            }
+            else if (Session["nik"] == null || _svc.GetRoleByNik(Session["nik"].ToString()).Value?.Any(r => r.role_id == model.role_id) != true)
+            {
+                result.StatusCode = (int)AppRespondCode.STATUS_UNAUTHORIZED;
+                result.StatusMessage = "Role tidak dimiliki";
             }
             else
             {

@@ -42,6 +42,9 @@ public class AccessTests
         Assert.NotEqual(200, Status(await user.Post("api/user/changepass", ("username", "100003"), ("password", "wrong"), ("new_password", "rahasia"))));
         Assert.Equal(200, Status(await user.Post("api/user/changepass", ("username", "100003"), ("password", "100003"), ("new_password", "rahasia"))));
         Assert.NotEqual(200, Status(await new Site().Post("api/user/login", ("username", "100003"), ("password", "100003"))));
+        Assert.Equal(401, Status(await user.Post("api/user/reset", ("nik", "100003"))));
+        Assert.Equal(401, Status(await user.Post("api/user/insert", ("nik", "100003"), ("role_id", "ADM"), ("site", "JKT"), ("dept", "FIN"))));
+        Assert.DoesNotContain((await user.Post("api/user/getrole")).GetProperty("Value").EnumerateArray(), r => r.GetProperty("role_id").GetString() == "ADM");
         await Site.As("100003", "SHO", "rahasia");
 
         Assert.Equal(200, Status(await admin.Post("api/user/reset", ("nik", "100003"))));
@@ -75,6 +78,6 @@ public class AccessTests
         Assert.Equal("200", await admin.Open("auth"));
         Assert.Equal("200", await admin.Open("auth/changepass"));
         Assert.Equal("200", await admin.Open("standarisasi"));
-        Assert.Equal("/", await (await Site.As(Site.Admin, "SHO")).Open("auth"));
+        Assert.Equal("/", await (await Site.AdminAs("SHO")).Open("auth"));
     }
 }

@@ -44,6 +44,8 @@ public class HandoutTests
         var pdf = await it.Post("api/ba/serahterima/generate/form", Documents.Form(letter));
         Assert.Equal(200, Status(pdf));
         var text = await Documents.PdfText(it, pdf.GetProperty("Value").GetString());
+        using (var printed = UglyToad.PdfPig.PdfDocument.Open(await it.Http.GetByteArrayAsync(pdf.GetProperty("Value").GetString().TrimStart('~', '/'))))
+            Assert.Equal(3, printed.GetPage(1).GetImages().Count()); // the logo and both signatures
         var today = DateTime.Today;
         Assert.Contains(handout, text);
         Assert.Contains("Dewi Anggraini", text);
@@ -62,6 +64,6 @@ public class HandoutTests
         var admin = await Site.As(Site.Admin, "ADM");
         Assert.Equal("200", await admin.Open("ba/serahterima"));
         Assert.Equal("200", await admin.Open("ba/kerusakan"));
-        Assert.Equal("/", await (await Site.As(Site.Admin, "SHR")).Open("ba/serahterima"));
+        Assert.Equal("/", await (await Site.AdminAs("SHR")).Open("ba/serahterima"));
     }
 }

@@ -55,7 +55,7 @@ public class ReferenceDataTests
     [Fact]
     public async Task AssetTypePageNeedsItsCode()
     {
-        Assert.Equal("200", await (await Site.As(Site.Admin, "SIH")).Open("tipeaset"));
-        Assert.Equal("/", await (await Site.As(Site.Admin, "SHO")).Open("tipeaset"));
+        Assert.Equal("200", await (await Site.AdminAs("SIH")).Open("tipeaset"));
+        Assert.Equal("/", await (await Site.AdminAs("SHO")).Open("tipeaset"));
     }
 }

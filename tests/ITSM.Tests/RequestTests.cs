@@ -75,12 +75,14 @@ public class RequestTests
         Assert.Empty((await admin.Post("api/request/get/byid", ("Id", number))).GetProperty("Value").EnumerateArray());
     }
 
-    [Fact]
-    public async Task AFileThatIsNotAPdfIsRefusedAndNothingIsStored()
+    [Theory]
+    [InlineData("JOBDESC_FIN.txt")]
+    [InlineData("SO_FIN.pdf.aspx")]
+    public async Task AFileThatIsNotAPdfIsRefusedAndNothingIsStored(string fileName)
     {
         var admin = await Site.As(Site.Admin, "ADM");
         var before = (await admin.Post("api/request/get")).GetProperty("Value").GetArrayLength();
-        var answer = await admin.Upload("api/request/insert", Fields, ("file1", "JOBDESC_FIN.txt", new byte[] { 65 }));
+        var answer = await admin.Upload("api/request/insert", Fields, ("file1", fileName, new byte[] { 65 }));
         Assert.Equal(204, Status(answer));
         Assert.Contains(".pdf", answer.GetProperty("StatusMessage").GetString());
         Assert.Equal(before, (await admin.Post("api/request/get")).GetProperty("Value").GetArrayLength());
@@ -96,7 +98,8 @@ public class RequestTests
         Assert.Equal("200", await head.Open("pengajuan"));
         Assert.Equal("200", await head.Open("pengajuan/validasi?reqId=X"));
         Assert.Contains("REQ-X", await head.Http.GetStringAsync("pengajuan/detail?reqId=REQ-X"));
-        Assert.Equal("/", await (await Site.As(Site.Admin, "DIR")).Open("pengajuan"));
-        Assert.Equal("200", await (await Site.As(Site.Admin, "DIR")).Open("pengajuan/approval"));
+        Assert.Equal("/", await (await Site.AdminAs("DIR")).Open("pengajuan"));
+        Assert.Equal("200", await (await Site.AdminAs("DIR")).Open("pengajuan/approval"));
+        Assert.Equal("/", await (await Site.AdminAs("SHO")).Open("pengajuan/approval"));
     }
 }

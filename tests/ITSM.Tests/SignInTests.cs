@@ -33,13 +33,18 @@ public class SignInTests
     }
 
     [Fact]
-    public async Task ChoosingNoRoleIsRefused()
+    public async Task ChoosingNoRoleOrOneNotHeldIsRefused()
     {
         var site = new Site();
         await site.Post("api/user/login", ("username", Site.Admin), ("password", Site.Admin));
         var answer = await site.Post("api/user/setrole", ("role_id", ""));
         Assert.Equal(500, Status(answer));
         Assert.Equal("Role belum dipilih", answer.GetProperty("StatusMessage").GetString());
+        Assert.Equal(401, Status(await site.Post("api/user/setrole", ("role_id", "THT"))));
+
+        var signedOut = new Site();
+        Assert.Equal(401, Status(await signedOut.Post("api/user/setrole", ("role_id", "ADM"))));
+        Assert.Equal("/login", await signedOut.Open("auth"));
     }
 
     [Fact]
@@ -52,7 +57,7 @@ public class SignInTests
         Assert.Contains("Digunakan", page);
         Assert.Contains(DateTime.Now.Year.ToString(), page);
 
-        var staff = await Site.As(Site.Admin, "SHO");
+        var staff = await Site.AdminAs("SHO");
         Assert.Equal("/pengajuan", await staff.Open(""));
         Assert.Equal("/login", await new Site().Open(""));
         Assert.Equal("/login", await new Site().Open("login/role"));

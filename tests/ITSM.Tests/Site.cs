@@ -40,6 +40,13 @@ public class Site
         return await Json(await Http.PostAsync(path, form));
     }
 
+    /// <summary>The first administrator signed in under another role, which it is granted first.</summary>
+    public static async Task<Site> AdminAs(string role)
+    {
+        await Grant(Admin, role, "JKT", "ITE");
+        return await As(Admin, role);
+    }
+
     /// <summary>Gives nik the role as admin would; a grant that exists already is left as it is.</summary>
     public static async Task Grant(string nik, string role, string site, string dept)
     {
