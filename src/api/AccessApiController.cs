@@ -89,7 +89,7 @@ namespace ITSM.Controllers.api
         }
 
         [HttpPost, Route("changepass")]
-        public ActionResult ResetPass(LoginViewModel model)
+        public ActionResult ChangePass(LoginViewModel model)
         {
             var result = _svc.ChangePassword(model);
             return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };

@@ -203,8 +203,8 @@ namespace ITSM.Controllers.api
             {
                 var userSite = Session["site"].ToString();
 
-                var employUserAccept = _hrSvc.GetByNik(model.user_accept_by);
-                var employeItProcess = _hrSvc.GetByNik(model.it_process_by);
+                var employeeUserAccept = _hrSvc.GetByNik(model.user_accept_by);
+                var employeeItProcess = _hrSvc.GetByNik(model.it_process_by);
 
 
                 #region PDF Init
@@ -388,7 +388,7 @@ namespace ITSM.Controllers.api
                 if (model.it_process_by == null)
                     cell20.Add(new Paragraph(""));
                 else
-                    cell20.Add(new Paragraph(employeItProcess.Value.jabatan));
+                    cell20.Add(new Paragraph(employeeItProcess.Value.jabatan));
 
                 cell20.SetFont(font);
                 cell20.SetFontSize(11f);
@@ -438,7 +438,7 @@ namespace ITSM.Controllers.api
                 if (model.user_accept_by == null)
                     cell25.Add(new Paragraph(""));
                 else
-                    cell25.Add(new Paragraph(employUserAccept.Value.name));
+                    cell25.Add(new Paragraph(employeeUserAccept.Value.name));
 
                 cell25.SetFont(font);
                 cell25.SetFontSize(11f);
@@ -535,7 +535,7 @@ namespace ITSM.Controllers.api
                 if (model.user_accept_by == null)
                     cell35.Add(new Paragraph(""));
                 else
-                    cell35.Add(new Paragraph(employUserAccept.Value.name));
+                    cell35.Add(new Paragraph(employeeUserAccept.Value.name));
                 cell35.SetFont(font);
                 cell35.SetFontSize(9f);
                 cell35.SetVerticalAlignment(VerticalAlignment.MIDDLE);
@@ -589,7 +589,7 @@ namespace ITSM.Controllers.api
                 if (model.user_accept_by == null)
                     cell41.Add(new Paragraph(""));
                 else
-                    cell41.Add(new Paragraph(employUserAccept.Value.nik));
+                    cell41.Add(new Paragraph(employeeUserAccept.Value.nik));
 
                 cell41.SetFont(font);
                 cell41.SetFontSize(9f);
@@ -617,7 +617,7 @@ namespace ITSM.Controllers.api
                 if (model.it_process_by == null)
                     cell44.Add(new Paragraph(""));
                 else
-                    cell44.Add(new Paragraph(employeItProcess.Value.jabatan));
+                    cell44.Add(new Paragraph(employeeItProcess.Value.jabatan));
                 cell44.SetFont(font);
                 cell44.SetFontSize(9f);
                 cell44.SetVerticalAlignment(VerticalAlignment.MIDDLE);
@@ -644,7 +644,7 @@ namespace ITSM.Controllers.api
                 if (model.user_accept_by == null)
                     cell47.Add(new Paragraph(""));
                 else
-                    cell47.Add(new Paragraph(employUserAccept.Value.jabatan));
+                    cell47.Add(new Paragraph(employeeUserAccept.Value.jabatan));
                 cell47.SetFont(font);
                 cell47.SetFontSize(9f);
                 cell47.SetVerticalAlignment(VerticalAlignment.MIDDLE);
@@ -698,7 +698,7 @@ namespace ITSM.Controllers.api
                 if (model.user_accept_by == null)
                     cell53.Add(new Paragraph(""));
                 else
-                    cell53.Add(new Paragraph(employUserAccept.Value.departemen));
+                    cell53.Add(new Paragraph(employeeUserAccept.Value.departemen));
                 cell53.SetFont(font);
                 cell53.SetFontSize(9f);
                 cell53.SetVerticalAlignment(VerticalAlignment.MIDDLE);

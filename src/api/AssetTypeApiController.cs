@@ -58,7 +58,7 @@ namespace ITSM.Controllers.api
         }
 
         [HttpPost, Route("delete")]
-        public ActionResult Delelte(AssetTypeViewModel model)
+        public ActionResult Delete(AssetTypeViewModel model)
         {
             ResultModel<AssetTypeViewModel> result = _svc.Delete(model);
             var data = new JsonResult();

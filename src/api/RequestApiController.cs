@@ -259,7 +259,7 @@ namespace ITSM.Controllers.api
 
         [HttpPost]
         [Route("generate/form/request")]
-        public ActionResult GenerateFomRequest(RequestViewModel model, RequestDetailViewModel detail)
+        public ActionResult GenerateFormRequest(RequestViewModel model, RequestDetailViewModel detail)
         {
             string newPath = "~/Content/Doc/ITSM/" + model.req_dept + "/" + model.req_number + "/" + model.req_number;
 
@@ -319,8 +319,8 @@ namespace ITSM.Controllers.api
             var Dept = _hrSvc.GetByNik(detail.dept_by);
             var PM = _hrSvc.GetByNik(detail.pm_by);
             var CC = _hrSvc.GetByNik(detail.cc_by);
-            var ItDii = _hrSvc.GetByNik(detail.it_dev_by);
-            var ItOpri = _hrSvc.GetByNik(detail.it_ops_by);
+            var ItDev = _hrSvc.GetByNik(detail.it_dev_by);
+            var ItOps = _hrSvc.GetByNik(detail.it_ops_by);
             var TT = _hrSvc.GetByNik(detail.thinktank_by);
             var Dr = _hrSvc.GetByNik(detail.director_by);
 
@@ -398,7 +398,7 @@ namespace ITSM.Controllers.api
                 100f
             });
 
-            var tableSingFooter = new Table(new float[]
+            var tableSignFooter = new Table(new float[]
             {
                 200f,
                 150f,
@@ -656,10 +656,10 @@ namespace ITSM.Controllers.api
             askedAssetTitle.SetFontSize(11f);
             askedAssetTitle.SetTextAlignment(TextAlignment.CENTER);
 
-            var assetOwnnershipTitle = new Cell().Add(new Paragraph($"Kepemilikan Aset"));
-            assetOwnnershipTitle.SetFont(fontText);
-            assetOwnnershipTitle.SetFontSize(11f);
-            assetOwnnershipTitle.SetTextAlignment(TextAlignment.CENTER);
+            var assetOwnershipTitle = new Cell().Add(new Paragraph($"Kepemilikan Aset"));
+            assetOwnershipTitle.SetFont(fontText);
+            assetOwnershipTitle.SetFontSize(11f);
+            assetOwnershipTitle.SetTextAlignment(TextAlignment.CENTER);
 
             var noExistingAssetTitle = new Cell().Add(new Paragraph($"No Aset (Existing)"));
             noExistingAssetTitle.SetFont(fontText);
@@ -696,17 +696,17 @@ namespace ITSM.Controllers.api
             askedAssetCell.SetFontSize(11f);
             askedAssetCell.SetTextAlignment(TextAlignment.CENTER);
 
-            var assetOwnnershipCell = new Cell();
+            var assetOwnershipCell = new Cell();
             if (model.req_owning == (int)OwningEnum.Exist)
-                assetOwnnershipCell.Add(new Paragraph($"Ada"));
+                assetOwnershipCell.Add(new Paragraph($"Ada"));
             else if(model.req_owning == (int)OwningEnum.NoExist)
-                assetOwnnershipCell.Add(new Paragraph($"Tidak Ada"));
+                assetOwnershipCell.Add(new Paragraph($"Tidak Ada"));
             else
-                assetOwnnershipCell.Add(new Paragraph($""));
+                assetOwnershipCell.Add(new Paragraph($""));
 
-            assetOwnnershipCell.SetFont(fontText);
-            assetOwnnershipCell.SetFontSize(11f);
-            assetOwnnershipCell.SetTextAlignment(TextAlignment.CENTER);
+            assetOwnershipCell.SetFont(fontText);
+            assetOwnershipCell.SetFontSize(11f);
+            assetOwnershipCell.SetTextAlignment(TextAlignment.CENTER);
 
             var noExistingAssetCell = new Cell();
             if (model.prev_asset == null || model.prev_asset == "")
@@ -815,15 +815,15 @@ namespace ITSM.Controllers.api
             assetStdSpecCell.SetFontSize(11f);
             assetStdSpecCell.SetTextAlignment(TextAlignment.CENTER);
 
-            var notItCell = new Cell();
+            var noteItCell = new Cell();
             if (model.it_processed_remark == null)
-                notItCell.Add(new Paragraph($""));
+                noteItCell.Add(new Paragraph($""));
             else
-                notItCell.Add(new Paragraph($"{model.it_processed_remark}"));
+                noteItCell.Add(new Paragraph($"{model.it_processed_remark}"));
 
-            notItCell.SetFont(fontText);
-            notItCell.SetFontSize(11f);
-            notItCell.SetTextAlignment(TextAlignment.CENTER);
+            noteItCell.SetFont(fontText);
+            noteItCell.SetFontSize(11f);
+            noteItCell.SetTextAlignment(TextAlignment.CENTER);
 
             var parafItCell = new Cell();
             if (model.it_sign == null)
@@ -1217,20 +1217,20 @@ namespace ITSM.Controllers.api
 
             tableSignAttachment1.Add(tableSign);
 
-            tableSingFooter.AddCell(checkListTitle);
-            tableSingFooter.AddCell(checkPointTitle);
-            tableSingFooter.AddCell(notedHrTitle);
-            tableSingFooter.AddCell(parafHrTitle);
-            tableSingFooter.AddCell(mppCell);
-            tableSingFooter.AddCell(mppTextCell);
-            tableSingFooter.AddCell(notedHrCell);
-            tableSingFooter.AddCell(parafHrCell);
-            tableSingFooter.AddCell(isBudgetCell);
-            tableSingFooter.AddCell(ccTitle);
-            tableSingFooter.AddCell(ccCell);
-            tableSingFooter.AddCell(parafCc);
+            tableSignFooter.AddCell(checkListTitle);
+            tableSignFooter.AddCell(checkPointTitle);
+            tableSignFooter.AddCell(notedHrTitle);
+            tableSignFooter.AddCell(parafHrTitle);
+            tableSignFooter.AddCell(mppCell);
+            tableSignFooter.AddCell(mppTextCell);
+            tableSignFooter.AddCell(notedHrCell);
+            tableSignFooter.AddCell(parafHrCell);
+            tableSignFooter.AddCell(isBudgetCell);
+            tableSignFooter.AddCell(ccTitle);
+            tableSignFooter.AddCell(ccCell);
+            tableSignFooter.AddCell(parafCc);
 
-            tableSpace3.Add(tableSingFooter);
+            tableSpace3.Add(tableSignFooter);
 
             tableSignBodyBottom.AddCell(assetRecommendationTitle);
             tableSignBodyBottom.AddCell(noAssetRecommendationTitle);
@@ -1242,7 +1242,7 @@ namespace ITSM.Controllers.api
             tableSignBodyBottom.AddCell(assetNumberCell);
             tableSignBodyBottom.AddCell(assetConditionCell);
             tableSignBodyBottom.AddCell(assetStdSpecCell);
-            tableSignBodyBottom.AddCell(notItCell);
+            tableSignBodyBottom.AddCell(noteItCell);
             tableSignBodyBottom.AddCell(parafItCell);
 
             tableSpace2.Add(tableSignBodyBottom);
@@ -1251,7 +1251,7 @@ namespace ITSM.Controllers.api
             tableFooter.AddCell(nikTitle);
             tableFooter.AddCell(positionTitle);
             tableFooter.AddCell(askedAssetTitle);
-            tableFooter.AddCell(assetOwnnershipTitle);
+            tableFooter.AddCell(assetOwnershipTitle);
             tableFooter.AddCell(noExistingAssetTitle);
             tableFooter.AddCell(specExistingAssetTitle);
             tableFooter.AddCell(conditionExistingAssetTitle);
@@ -1259,7 +1259,7 @@ namespace ITSM.Controllers.api
             tableFooter.AddCell(nikCell);
             tableFooter.AddCell(positionCell);
             tableFooter.AddCell(askedAssetCell);
-            tableFooter.AddCell(assetOwnnershipCell);
+            tableFooter.AddCell(assetOwnershipCell);
             tableFooter.AddCell(noExistingAssetCell);
             tableFooter.AddCell(specExistingAssetCell);
             tableFooter.AddCell(conditionExistingAssetCell);
@@ -1330,7 +1330,7 @@ namespace ITSM.Controllers.api
             doc.Close();
 
             byte[] byteInfo = System.IO.File.ReadAllBytes(pdfDestLoc);
-            string mineType = System.Web.MimeMapping.GetMimeMapping(pdfDestLoc);
+            string mimeType = System.Web.MimeMapping.GetMimeMapping(pdfDestLoc);
 
             ContentDisposition cd = new ContentDisposition
             {
@@ -1356,7 +1356,7 @@ namespace ITSM.Controllers.api
 
             var signature = string.Empty;
             var resultSignature = string.Empty;
-            var newEncode = string.Empty;
+            var signedRole = string.Empty;
             ResultModel<RequestViewModel> result = new ResultModel<RequestViewModel>();
 
             if (Session["role_id"].ToString() == "SIH" || Session["role_id"].ToString() == "SIS")
@@ -1457,7 +1457,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
 
             }else if(model.it_encode != null)
             {
@@ -1466,7 +1466,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if(model.hr_encode != null)
             {
@@ -1475,7 +1475,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if(model.cc_encode != null)
             {
@@ -1484,7 +1484,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.pm_sign_encode != null)
             {
@@ -1493,7 +1493,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.cc_sign_encode != null)
             {
@@ -1502,7 +1502,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.it_dev_sign_encode != null)
             {
@@ -1511,7 +1511,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.it_ops_sign_encode != null)
             {
@@ -1520,7 +1520,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.thinktank_sign_encode != null)
             {
@@ -1529,7 +1529,7 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
             else if (detail.director_sign_encode != null)
             {
@@ -1538,12 +1538,12 @@ namespace ITSM.Controllers.api
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
-                newEncode = Session["role_id"].ToString();
+                signedRole = Session["role_id"].ToString();
             }
 
 
             model.created_by = Session["nik"].ToString();
-            result = _svc.Update(model, detail, newEncode);
+            result = _svc.Update(model, detail, signedRole);
 
             return new JsonResult { Data = result, JsonRequestBehavior = JsonRequestBehavior.AllowGet, MaxJsonLength = int.MaxValue };
         }

@@ -169,11 +169,11 @@ namespace ItServiceV1.Service.Ams
                 string.Format(AppMessage.CORE_GET_SUCCESS, "pengajuan")));
         }
 
-        /// <summary>Writes each posted field that is not null; newEncode, the role whose signature was just written, becomes the request's status.</summary>
-        public ResultModel<RequestViewModel> Update(RequestViewModel model, RequestDetailViewModel detail, string newEncode)
+        /// <summary>Writes each posted field that is not null; signedRole, the role whose signature was just written, becomes the request's status.</summary>
+        public ResultModel<RequestViewModel> Update(RequestViewModel model, RequestDetailViewModel detail, string signedRole)
         {
             detail.req_number = model.req_number;
-            model.req_status = string.IsNullOrEmpty(newEncode) ? null : newEncode;
+            model.req_status = string.IsNullOrEmpty(signedRole) ? null : signedRole;
             return Database.Run("AmsDb", AppMessage.CORE_UPDATE_FAIL, db =>
             {
                 using (var tx = db.BeginTransaction())
