@@ -11,6 +11,7 @@ using ItServiceV1.ViewModel.Ams;
 
 using System.IO;
 using System.Runtime.InteropServices.WindowsRuntime;
+using BssCoreV2.Constant;
 using BssCoreV2.Extension;
 using ItServiceV1.Service.Ams;
 using HrServiceV1.Service.Erp;
@@ -274,7 +275,7 @@ namespace ITSM.Controllers.api
         {
             var result = _svc.Delete(model);
 
-            if (result.StatusCode == 200)
+            if (result.StatusCode == (int)AppRespondCode.STATUS_OK)
             {
                 var m = model.created_at.GetValueOrDefault().Year.ToString() + model.created_at.GetValueOrDefault().Month.ToString();
                 var folder = Request.MapPath("~/Content/Doc/Upload/AMS/" + model.asset_site + "/" + m + "/" + model.asset_num);

@@ -91,7 +91,7 @@ namespace ITSM.Controllers.api
 
             if (!IsUnderDocRoot(serverPath))
             {
-                results.StatusCode = 400;
+                results.StatusCode = (int)AppRespondCode.STATUS_BAD_REQUEST;
                 results.StatusMessage = "Invalid document path.";
                 return new JsonResult
                 {
@@ -172,7 +172,7 @@ namespace ITSM.Controllers.api
 
             if (!IsUnderDocRoot(pdfPath))
             {
-                results.StatusCode = 400;
+                results.StatusCode = (int)AppRespondCode.STATUS_BAD_REQUEST;
                 results.StatusMessage = "Invalid document path.";
                 return new JsonResult
                 {
@@ -834,14 +834,14 @@ namespace ITSM.Controllers.api
                 Response.AppendHeader("Content-Disposition", cd.ToString());
 
                 results.Value = string.Format(pdfMaster, dirPath);
-                results.StatusCode = 200;
+                results.StatusCode = (int)AppRespondCode.STATUS_OK;
                 results.StatusMessage = string.Format(AppMessage.AMS_GENERATE_HANDOUT_SUCCESS, model.handout_number);
                 #endregion
             }
             catch (Exception ex)
             {
-                string message = ex.InnerException?.InnerException == null ? ex.Message.ToString() : ex.InnerException.InnerException.ToString();
-                results.StatusCode = 500;
+                string message = ex.InnerException?.InnerException == null ? ex.Message : ex.InnerException.InnerException.ToString();
+                results.StatusCode = (int)AppRespondCode.STATUS_INTERNAL_ERROR;
                 results.StatusMessage = string.Format(AppMessage.AMS_GENERATE_HANDOUT_FAIL, model.handout_number, message);
             }
 

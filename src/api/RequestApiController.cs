@@ -146,7 +146,7 @@ namespace ITSM.Controllers.api
             if(model.req_owning == (int)OwningEnum.Exist)
             {
                 model.prev_asset = Request.Form["prev_asset"] == "undefined" ? "" : Request.Form["prev_asset"];
-                model.prev_asset_condition = Convert.ToInt32(Request.Form["prev_asset_condition"] == "undefined" ? 0 : Convert.ToInt32(Request.Form["prev_asset_condition"].ToString()));
+                model.prev_asset_condition = Request.Form["prev_asset_condition"] == "undefined" ? 0 : Convert.ToInt32(Request.Form["prev_asset_condition"].ToString());
             }
 
 
@@ -221,7 +221,7 @@ namespace ITSM.Controllers.api
             catch (Exception ex)
             {
 
-                string msg = (ex.InnerException?.InnerException == null) ? ex.Message.ToString() : ex.InnerException.InnerException.ToString();
+                string msg = (ex.InnerException?.InnerException == null) ? ex.Message : ex.InnerException.InnerException.ToString();
                 result.StatusMessage = string.Format(AppMessage.CORE_SAVE_FAIL, msg);
                 result.StatusCode = (int)AppRespondCode.STATUS_BAD_REQUEST;
 
@@ -504,7 +504,7 @@ namespace ITSM.Controllers.api
             var lampiran = (detail.is_upload_jobdesc == null ? 0 : model.req_detail.is_upload_jobdesc) +
                 (detail.is_upload_so == null ? 0 : detail.is_upload_so) +
                 (detail.is_upload_budget == null ? 0 : model.req_detail.is_upload_budget);
-            attachFooterCell.Add(new Paragraph($"{Convert.ToString(lampiran)}"));
+            attachFooterCell.Add(new Paragraph($"{lampiran}"));
             attachFooterCell.SetFont(fontText);
             attachFooterCell.SetFontSize(11f);
             attachFooterCell.SetHorizontalAlignment(HorizontalAlignment.LEFT);
@@ -583,7 +583,7 @@ namespace ITSM.Controllers.api
 
             var remarkFooterCell = new Cell(1, 5)
                 .Add(new Paragraph($"{model.req_remark}").SetFirstLineIndent(30f))
-                .SetBorder(iText.Layout.Borders.Border.NO_BORDER); ;
+                .SetBorder(iText.Layout.Borders.Border.NO_BORDER);
             remarkFooterCell.SetFont(fontText);
             remarkFooterCell.SetFontSize(12f);
             remarkFooterCell.SetHorizontalAlignment(HorizontalAlignment.LEFT);
@@ -1306,7 +1306,7 @@ namespace ITSM.Controllers.api
             pdfDocFile.SetDefaultPageSize(PageSize.A4);
 
             int n = pdfDocFile.GetNumberOfPages();
-            int n1 = pdfDoc.GetNumberOfPages(); ;
+            int n1 = pdfDoc.GetNumberOfPages();
             int n2 = 0;
 
             PdfMerger merger = new PdfMerger(pdfDocDest);
@@ -1453,7 +1453,7 @@ namespace ITSM.Controllers.api
             if(detail.dept_sign_encode != null)
             {
                 var encodeText = detail.dept_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1462,7 +1462,7 @@ namespace ITSM.Controllers.api
             }else if(model.it_encode != null)
             {
                 var encodeText = model.it_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1471,7 +1471,7 @@ namespace ITSM.Controllers.api
             else if(model.hr_encode != null)
             {
                 var encodeText = model.hr_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1480,7 +1480,7 @@ namespace ITSM.Controllers.api
             else if(model.cc_encode != null)
             {
                 var encodeText = model.cc_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1489,7 +1489,7 @@ namespace ITSM.Controllers.api
             else if (detail.pm_sign_encode != null)
             {
                 var encodeText = detail.pm_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1498,7 +1498,7 @@ namespace ITSM.Controllers.api
             else if (detail.cc_sign_encode != null)
             {
                 var encodeText = detail.cc_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1507,7 +1507,7 @@ namespace ITSM.Controllers.api
             else if (detail.it_dev_sign_encode != null)
             {
                 var encodeText = detail.it_dev_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1516,7 +1516,7 @@ namespace ITSM.Controllers.api
             else if (detail.it_ops_sign_encode != null)
             {
                 var encodeText = detail.it_ops_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1525,7 +1525,7 @@ namespace ITSM.Controllers.api
             else if (detail.thinktank_sign_encode != null)
             {
                 var encodeText = detail.thinktank_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 
@@ -1534,7 +1534,7 @@ namespace ITSM.Controllers.api
             else if (detail.director_sign_encode != null)
             {
                 var encodeText = detail.director_sign_encode;
-                var encode = encodeText.Split((','))[1];
+                var encode = encodeText.Split(',')[1];
                 byte[] ba = Convert.FromBase64String(encode);
                 System.IO.File.WriteAllBytes(resultSignature, ba);
 

@@ -27,7 +27,7 @@ namespace ITSM.Controllers.api
         public ActionResult Login(LoginViewModel model)
         {
             var result = _svc.Login(model);
-            if (result.StatusCode == 200)
+            if (result.StatusCode == (int)AppRespondCode.STATUS_OK)
             {
                 Session["nik"] = model.username;
                 Session["name"] = result.Value.name;
@@ -66,7 +66,7 @@ namespace ITSM.Controllers.api
             var result = new ResultModel<LoginViewModel>();
             if (model.role_id == null || model.role_id == "")
             {
-                result.StatusCode = 500;
+                result.StatusCode = (int)AppRespondCode.STATUS_INTERNAL_ERROR;
                 result.StatusMessage = "Role belum dipilih";
             }
             else if (Session["nik"] == null || _svc.GetRoleByNik(Session["nik"].ToString()).Value?.Any(r => r.role_id == model.role_id) != true)
@@ -78,7 +78,7 @@ namespace ITSM.Controllers.api
             {
                 Session["role_id"] = model.role_id;
                 Session["role_name"] = ITConstant.AccessItCode.DcItAccess[model.role_id];
-                result.StatusCode = 200;
+                result.StatusCode = (int)AppRespondCode.STATUS_OK;
                 result.StatusMessage = "Selamat Datang";
             }
             var json = new JsonResult()
